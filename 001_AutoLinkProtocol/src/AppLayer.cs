@@ -89,7 +89,7 @@ namespace AutoLinkProtocol
 
                 switch (cmd.ID)
                 {
-                    case Cmds.PROTOCOL_VERSION:
+                    case Cmds.GET_PROTOCOL:
 
                         // Only the first version reply builds the command list; later replies
                         // leave it unchanged until ShutDown clears it.

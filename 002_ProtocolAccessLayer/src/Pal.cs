@@ -125,7 +125,7 @@ namespace ProtocolAccessLayer
 			logger.DebugFormat("Response: {0} AppLayer: {1}", command.ResponsePayload, app.ToString());
 			switch (command.ID)
 			{
-				case Cmds.READ_PROTOCOL_VERSION:
+				case Cmds.GET_PROTOCOL:
 					if (OnProtocolVersion != null)
 						OnProtocolVersion((DataProtocolVersion)command.Data, appLayerIndex);
 					break;
@@ -137,7 +137,7 @@ namespace ProtocolAccessLayer
 					if (OnReadConfiguration != null)
 						OnReadConfiguration((DataConfiguration)command.Data, appLayerIndex);
 					break;
-				case Cmds.READ_NUMBER_OF_EVENTS:
+				case Cmds.GET_NUMBER_EVENTS:
 					if (OnNumberOfEvents != null)
 						OnNumberOfEvents((DataNumberOfEvents)command.Data, appLayerIndex);
 					break;
@@ -181,11 +181,11 @@ namespace ProtocolAccessLayer
 					if (OnDataDelete != null)
 						OnDataDelete((DataDelete)command.Data, appLayerIndex);
 					break;
-				case Cmds.SET_STATUS_LED:
+				case Cmds.SET_LED:
 					if (OnStatusLed != null)
 						OnStatusLed((DataStatusLed)command.Data, appLayerIndex);
 					break;
-				case Cmds.GET_OPERATION_COUNTERS:
+				case Cmds.READ_COUNTERS:
 					if (OnDataCounters != null)
 						OnDataCounters((DataCounters)command.Data, appLayerIndex);
 					break;
@@ -193,10 +193,10 @@ namespace ProtocolAccessLayer
 					if (OnResetCounters != null)
 						OnResetCounters((DataDelete)command.Data, appLayerIndex);
 					break;
-				case Cmds.LIFECHECK:
+				case Cmds.LIFE_CHECK:
 					logger.Debug("LIFECHECK");
 					break;
-				case Cmds.UPGRADE_FIRMWARE:
+				case Cmds.FW_UPGRADE:
 					break;
 				default:
 					// Any command ID not listed here fails loudly instead of being silently

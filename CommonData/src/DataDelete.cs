@@ -1,0 +1,7 @@
+namespace CommonData
+{
+    public class DataDelete : IData
+    {
+        public bool ResetCounter { get; set; }
+    }
+}

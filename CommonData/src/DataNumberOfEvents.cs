@@ -1,0 +1,7 @@
+namespace CommonData
+{
+    public class DataNumberOfEvents : IData
+    {
+        public string NumberOfEvents { get; set; }
+    }
+}

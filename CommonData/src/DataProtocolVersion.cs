@@ -1,0 +1,7 @@
+namespace CommonData
+{
+    public class DataProtocolVersion : IData
+    {
+        public string VersionID { get; set; }
+    }
+}

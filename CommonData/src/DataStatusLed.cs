@@ -1,0 +1,7 @@
+namespace CommonData
+{
+    public class DataStatusLed : IData
+    {
+        public string Status { get; set; }
+    }
+}
