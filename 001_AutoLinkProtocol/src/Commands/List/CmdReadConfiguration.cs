@@ -115,20 +115,20 @@ namespace AutoLinkProtocol.Commands.List
 
             // int.Parse throws FormatException on a non-numeric value before any range check is
             // made.
-            if (int.Parse(res.PresetCurrent) < 10 && int.Parse(res.PresetCurrent) > 200)
+            if (int.Parse(res.PresetCurrent) < 10 || int.Parse(res.PresetCurrent) > 200)
                 throw new ALWellFormedException(String.Format("PresetCurrent Error {0}", res.PresetCurrent), (int)ID);
 
             if (!Regex.IsMatch(res.PresetCount, "^([1-4])$"))
                 throw new ALWellFormedException(String.Format("PresetCount Error {0}", res.PresetCount), (int)ID);
 
-            if (int.Parse(res.ResetTime) < 10 && int.Parse(res.ResetTime) > 300)
+            if (int.Parse(res.ResetTime) < 10 || int.Parse(res.ResetTime) > 300)
                 throw new ALWellFormedException(String.Format("ResetTime Error {0}", res.ResetTime), (int)ID);
 
             // Only the literal strings 50 and 60 are accepted.
             if (!Regex.IsMatch(res.LineFrequency, "^(50|60)$"))
                 throw new ALWellFormedException(String.Format("LineFrequency Error {0}", res.LineFrequency), (int)ID);
 
-            if (int.Parse(res.InRushDetectionLevel) < 10 && int.Parse(res.InRushDetectionLevel) > 40)
+            if (int.Parse(res.InRushDetectionLevel) < 10 || int.Parse(res.InRushDetectionLevel) > 40)
                 throw new ALWellFormedException(String.Format("InRushDetectionLevel Error {0}", res.InRushDetectionLevel), (int)ID);
 
             if (!Regex.IsMatch(res.DeviceType, "^([1-3])$"))
