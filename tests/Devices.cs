@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AutoLinkProtocol.Exceptions;
-using ProtocolAccessLayer;
 using Xunit;
 
 // Pal is a singleton and FTDIManager.isAlive is static, so the tests run one at a time.
