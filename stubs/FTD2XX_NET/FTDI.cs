@@ -114,8 +114,13 @@ namespace FTD2XX_NET
 
         public FT_STATUS GetCOMPort(out string comPortName)
         {
-            comPortName = deviceFile == null ? string.Empty : Get("ComPort");
-            return deviceFile == null ? FT_STATUS.FT_DEVICE_NOT_OPENED : FT_STATUS.FT_OK;
+            if (deviceFile == null)
+            {
+                comPortName = string.Empty;
+                return FT_STATUS.FT_DEVICE_NOT_OPENED;
+            }
+            comPortName = Get("ComPort");
+            return FT_STATUS.FT_OK;
         }
 
         /// <summary>
