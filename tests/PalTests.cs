@@ -197,12 +197,12 @@ namespace ProtocolAccessLayer.Tests
             {
                 Pal pal = Devices.Connect();
                 string count = null;
-                var events = new List<string>();
+                var replies = new List<DataEvent>();
                 var done = new ManualResetEvent(false);
                 pal.OnNumberOfEvents += (data, i) => count = data.NumberOfEvents;
                 pal.OnDataEvents += (data, i) =>
                 {
-                    events.AddRange(DataEvent.Events);
+                    replies.Add(data);
                     if (data.NumOfEvents == 0)
                     {
                         done.Set();
@@ -212,7 +212,7 @@ namespace ProtocolAccessLayer.Tests
                 pal.GetEvents(0);
                 Assert.True(done.WaitOne(5000));
                 Assert.Equal("7", count);
-                Assert.Equal(SevenEvents.Split('/'), events);
+                Assert.Equal(SevenEvents.Split('/'), replies.SelectMany(reply => reply.Events));
             }
         }
 

@@ -26,7 +26,7 @@ namespace PalExample
             pal.OnStatusLed += (data, i) => Console.WriteLine("[{0}] Status LED: {1}", i, data.Status);
             pal.OnDataEvents += (data, i) =>
             {
-                foreach (string ev in DataEvent.Events)
+                foreach (string ev in data.Events)
                 {
                     Console.WriteLine("[{0}] Event: {1}", i, ev);
                 }

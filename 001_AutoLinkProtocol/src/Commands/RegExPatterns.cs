@@ -32,8 +32,8 @@ namespace AutoLinkProtocol.Commands
         public static readonly string WRITE_CONFIGURATION = @"^(7)\/([0-2])$"; // '>A|7/0|CC\r'
         public static readonly string NUMBER_OF_EVENTS = @"^(8)\/([0-1])\/(\d+)$"; // '>A|8/0/NE|CC\r' NE: Number of currently recorded events
         /// <summary>
-        /// Only the last event is captured by group 4 because the group repeats; a reply with NE 0
-        /// and no timestamps still matches.
+        /// Group 4 takes every '/timestamp' at once, since [\x20-\x7E] also matches '/'; a reply
+        /// with NE 0 and no timestamps still matches.
         /// </summary>
         public static readonly string READ_EVENTS = @"^(9)\/([0-1])\/(\d+)(\/[\x20-\x7E]+)*$"; // '>A|9/0/NE/Time-Stamp-1/Time-Stamp-2/.../Time-Stamp-n|CC\r'  NE: Number of currently recorded events
         public static readonly string CLEAR_EVENTS = @"^(10)\/([0-1])$"; // '>A|10/0|CC\r'

@@ -9,8 +9,7 @@ namespace AutoLinkProtocol.Commands.List
     public class CmdGetEvents : Command
     {
         /// <summary>
-        /// Expects 5 groups: the match, the number, the result, the count and the last repeated
-        /// '/timestamp' capture.
+        /// Expects 5 groups: the match, the number, the result, the count and the '/timestamp' tail.
         /// </summary>
         protected override IData Parse(Match match)
         {
@@ -21,9 +20,8 @@ namespace AutoLinkProtocol.Commands.List
 
             DataEvent dev = new DataEvent();
             dev.NumOfEvents = int.Parse(match.Groups[3].Value);
-            // Events is static on DataEvent, so every DataEvent instance shares the most recent
-            // list. Group 4 keeps only the last repetition, so this holds at most one timestamp.
-            DataEvent.Events = match.Groups[4].Value.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            // Group 4 holds every '/timestamp' of the reply, since its class also matches '/'.
+            dev.Events = match.Groups[4].Value.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 
 
             return dev;
