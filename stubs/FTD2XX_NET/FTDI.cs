@@ -7,7 +7,9 @@
 // Configuration, Events, Counters, Led), read when the device is first opened in the process and
 // kept in memory from then on; the file is never rewritten. Deleting the file unplugs the device.
 // The device answers each request frame with an ACK frame, or with a NACK frame when the request
-// is malformed or its FCS is wrong.
+// is malformed or its FCS is wrong; the key Nack=N makes it refuse every request N times, as on a
+// noisy line, before it answers the retry. While a file SERIAL.silent lies beside the device file,
+// the device takes requests and answers none.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,6 +55,7 @@ namespace FTD2XX_NET
         private string deviceFile;
         private Dictionary<string, string> memory;
         private readonly StringBuilder rx = new StringBuilder();
+        private int refused;
 
         private static string[] DeviceFiles()
         {
@@ -132,6 +135,11 @@ namespace FTD2XX_NET
             {
                 return FT_STATUS.FT_IO_ERROR;
             }
+            numBytesWritten = (uint)numBytesToWrite;
+            if (File.Exists(Path.ChangeExtension(deviceFile, "silent")))
+            {
+                return FT_STATUS.FT_OK;
+            }
             string reply;
             lock (memory)
             {
@@ -141,7 +149,6 @@ namespace FTD2XX_NET
             {
                 rx.Append(reply);
             }
-            numBytesWritten = (uint)numBytesToWrite;
             return FT_STATUS.FT_OK;
         }
 
@@ -203,7 +210,10 @@ namespace FTD2XX_NET
         private string Answer(string request)
         {
             Match frame = Regex.Match(request, @"^>[CR]\|([\x20-\x7E]*)\|([0-9a-f]{2})\r$");
-            if (!frame.Success || Fcs(request.Substring(0, request.Length - 3)) != frame.Groups[2].Value)
+            int nacks;
+            int.TryParse(Get("Nack"), out nacks);
+            refused = refused < nacks ? refused + 1 : 0;
+            if (!frame.Success || Fcs(request.Substring(0, request.Length - 3)) != frame.Groups[2].Value || refused > 0)
             {
                 return Frame('N', string.Empty);
             }
