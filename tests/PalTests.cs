@@ -317,6 +317,30 @@ namespace ProtocolAccessLayer.Tests
         }
 
         [Fact]
+        public void ADeviceThatRefusesEveryRequestOnceAnswersEveryRetry()
+        {
+            using (new Devices(1, "Nack=1"))
+            {
+                Pal pal = Devices.Connect();
+                for (int i = 0; i < 5; i++)
+                {
+                    pal.LifeCheck(0);
+                }
+            }
+        }
+
+        [Fact]
+        public void ADeviceUnpluggedBeforeTheConnectFailsIt()
+        {
+            using (var devices = new Devices(1))
+            {
+                Pal pal = Pal.Instance;
+                File.Delete(devices.Files[0]);
+                Assert.Throws<LLFatalException>(() => pal.Connect(Devices.Baud));
+            }
+        }
+
+        [Fact]
         public void ExecCommandByDescrRunsAListedCommandButNoWrite()
         {
             using (new Devices(1))

@@ -92,6 +92,7 @@ namespace AutoLinkProtocol
             catch (Exception ex)
             {
                 logger.Error(ex);
+                throw new LLFatalException("Connection Error");
             }
             logger.InfoFormat("{0} Opened", info.SerialNumber);
 
@@ -172,8 +173,7 @@ namespace AutoLinkProtocol
 
                 if (!CheckFcode(response))
                 {
-                    // nackRetryCounter is never reset, so the 5 NACK retries are shared across all
-                    // commands for this link's lifetime.
+                    // The 5 NACK retries count from the last ACK or the last give-up.
                     if (++nackRetryCounter < MAX_NACK_RETRY)
                     {
                         cmd.FunCode = Frame.FCode.RETRY;
@@ -181,12 +181,14 @@ namespace AutoLinkProtocol
                     }
                     else
                     {
+                        nackRetryCounter = 0;
                         throw new LLNackException("Nack retries exceeded", (int)cmd.ID);
                     }
                 }
                 else
                 {
                     logger.Info("LinkLayer OK ");
+                    nackRetryCounter = 0;
                     cmd.ResponsePayload = response.Payload;
                     if (OnLLCommandHandler != null)
                     {
