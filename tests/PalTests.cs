@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -337,6 +338,69 @@ namespace ProtocolAccessLayer.Tests
                 Pal pal = Pal.Instance;
                 File.Delete(devices.Files[0]);
                 Assert.Throws<LLFatalException>(() => pal.Connect(Devices.Baud));
+            }
+        }
+
+        [Fact]
+        public void ARetryThatFindsTheDeviceUnpluggedReportsIt()
+        {
+            using (var devices = new Devices(1))
+            {
+                Pal pal = Devices.Connect();
+                var reasons = new BlockingCollection<string>();
+                TimeOutHandler onTimeOut = (i, descr) => reasons.Add(descr);
+                Pal.OnTimeOut += onTimeOut;
+                try
+                {
+                    File.WriteAllText(Path.ChangeExtension(devices.Files[0], "silent"), "");
+                    ThreadPool.QueueUserWorkItem(p => pal.ReadFwVersion(0));
+                    Thread.Sleep(1000);
+                    File.Delete(devices.Files[0]);
+                    string reason;
+                    Assert.True(reasons.TryTake(out reason, 2000));
+                    Assert.Equal("Connection Error", reason);
+                }
+                finally
+                {
+                    Pal.OnTimeOut -= onTimeOut;
+                }
+            }
+        }
+
+        /// <summary>
+        /// A command to a silent device times out after its retries; the next one is retried until
+        /// the device answers again.
+        /// </summary>
+        [Fact]
+        public void ATimedOutCommandIsReportedOnceAndTheNextIsAnswered()
+        {
+            using (var devices = new Devices(1))
+            {
+                Pal pal = Devices.Connect();
+                var reasons = new BlockingCollection<string>();
+                var read = new ManualResetEvent(false);
+                TimeOutHandler onTimeOut = (i, descr) => reasons.Add(descr);
+                pal.OnReadFwVersion += (data, i) => read.Set();
+                Pal.OnTimeOut += onTimeOut;
+                try
+                {
+                    string silent = Path.ChangeExtension(devices.Files[0], "silent"), reason;
+                    File.WriteAllText(silent, "");
+                    ThreadPool.QueueUserWorkItem(p => pal.ReadFwVersion(0));
+                    Assert.True(reasons.TryTake(out reason, 15000));
+                    Assert.Equal("ReadFwVersion", reason);
+                    // No life check is sent while the command still waits for its reply.
+                    Assert.False(reasons.TryTake(out reason, 7000));
+                    ThreadPool.QueueUserWorkItem(p => pal.ReadFwVersion(0));
+                    Thread.Sleep(3000);
+                    File.Delete(silent);
+                    Assert.True(read.WaitOne(5000));
+                    Assert.Empty(reasons);
+                }
+                finally
+                {
+                    Pal.OnTimeOut -= onTimeOut;
+                }
             }
         }
 

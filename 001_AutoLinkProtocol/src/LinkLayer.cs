@@ -35,6 +35,7 @@ namespace AutoLinkProtocol
         private volatile int keepAlive = 0;
 
         private volatile bool timeout = false;
+        private volatile bool busy = false;
 
         /// <summary>
         /// Number of 2 s timer ticks allowed before the command is reported as timed out.
@@ -104,8 +105,9 @@ namespace AutoLinkProtocol
 
         private void KeepAlive_Tick(object obj)
         {
-            // Execute resets keepAlive, so any command activity postpones the next life check.
-            if (++keepAlive >= 5)
+            // Execute resets keepAlive, so any command activity postpones the next life check, and
+            // none is sent while a command waits for its reply.
+            if (++keepAlive >= 5 && !busy)
             {
                 try
                 {
@@ -126,11 +128,13 @@ namespace AutoLinkProtocol
             Frame response = null;
 
             keepAlive = 0;
+            timeout = false;
+            busy = true;
 
             TimerCallback tc = new TimerCallback(TimeOut_Tick);
             // A new timer is created for each call, including recursive retries; it fires once
             // after 2 s, and TimeOut_Tick re-executes the command with the RETRY function code.
-            timerCmd = new Timer(tc, cmd, 2000, Timeout.Infinite);
+            Timer timer = timerCmd = new Timer(tc, cmd, 2000, Timeout.Infinite);
 
             // Must run before the write: ToString fills the payload, and the FCS covers every
             // character except the last three (two FCS digits and '\r').
@@ -147,18 +151,16 @@ namespace AutoLinkProtocol
             }
             finally
             {
-                if (timerCmd != null)
-                {
-                    timerCmd.Dispose();
-                }
+                timer.Dispose();
 
                 // A reply arrived or the write failed, so the timeout tick count restarts for the
                 // next command.
                 this.elapsedTime = 0;
+                busy = false;
             }
        
-            // The firmware upgrade command skips reply validation. Once timeout is set it is never
-            // cleared here, so every later reply is also skipped.
+            // The firmware upgrade command skips reply validation, and so does a reply that comes
+            // after its command timed out, until the next command starts.
             if (!String.IsNullOrEmpty(response.RawData) && !timeout && !(cmd is Commands.List.CmdUpgradeFirmware))
             {
                 if (!IsWellFormed(response))
@@ -206,13 +208,24 @@ namespace AutoLinkProtocol
             {
                 logger.InfoFormat("Elapsed time {0} for Command: {1}", elapsedTime,cmd.Description);
                 cmd.FunCode = Frame.FCode.RETRY;
-                Execute(cmd);
+                try
+                {
+                    Execute(cmd);
+                }
+                catch (Exception ex)
+                {
+                    if (OnTimeOutHandler != null)
+                    {
+                        this.OnTimeOutHandler(index, ex.Message);
+                    }
+                }
             }
             else
             {
                 timerCmd.Dispose();
                 logger.InfoFormat("TIMEOUT for Command: {0}", cmd.Description);
                 this.timeout = true;
+                this.elapsedTime = 0;
                 if (OnTimeOutHandler != null)
                 {
                     this.OnTimeOutHandler(index, cmd.Description);
