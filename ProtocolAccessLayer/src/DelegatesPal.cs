@@ -17,5 +17,10 @@ namespace ProtocolAccessLayer
     /// </summary>
     public delegate void TimeOutHandler(int index, string descr);
     public delegate void DataWriteConfigurationHandler(DataConfiguration data, int appLayerIndex);
+    /// <summary>
+    /// Callback for protocol version responses, with the index of the device that answered.
+    /// </summary>
+    public delegate void DataProtocolVersionHandler(DataProtocolVersion data, int appLayerIndex);
+    public delegate void DataReadConfigurationHandler(DataConfiguration data, int appLayerIndex);
 
 }
