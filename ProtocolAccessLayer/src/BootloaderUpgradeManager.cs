@@ -42,7 +42,7 @@ namespace ProtocolAccessLayer
 		{
 			// Byte 32 of the parsed data holds the firmware type; only 'B' files are accepted
 			// here.
-			if (bytes[32] != (byte)'B')
+			if (bytes[32] != (byte)FW_TYPE_BOOT)
 			{
 				throw new BLTypeException();
 			}

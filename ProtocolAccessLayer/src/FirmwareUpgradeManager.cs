@@ -27,7 +27,7 @@ namespace ProtocolAccessLayer
 			sb.AppendLine("MODE 5xx " + comPort);
 			sb.AppendLine("VERBOSE");
 			sb.AppendLine("DELAY 2000");
-			sb.AppendLine("RX_PASSWORD pwd.txt");
+			sb.AppendLine("RX_PASSWORD " + PWD_FILE_NAME);
 			sb.AppendLine("DELAY 2000");
 
 			// Erases 200 segments of 512 bytes from 0x10000, i.e. 0x10000 up to 0x28E00 inclusive.
@@ -48,7 +48,7 @@ namespace ProtocolAccessLayer
 		{
 			// Byte 32 of the parsed data holds the firmware type; only 'A' files are accepted
 			// here.
-			if (bytes[32] != (byte)'A')
+			if (bytes[32] != (byte)FW_TYPE_APPL)
 			{
 				throw new FwTypeException();
 			}

@@ -64,9 +64,7 @@ namespace AutoLinkProtocol.Commands.List
 
         protected override IData Parse(Match match)
         {
-            // 4 means group 0, the ID, one more group, and the count. This is a fixed number,
-            // while the other commands use their NUM_FIELDS constant.
-            if (match.Groups.Count != 4)
+            if (match.Groups.Count != RegExPatterns.NUMBER_EVENTS_NUM_FIELDS + 1)
                 throw new ALWellFormedException(GetType().Name, (int)ID);
 
             // The count stays a string, exactly as the device sent it.

@@ -67,9 +67,7 @@ namespace AutoLinkProtocol.Commands.List
 
         protected override IData Parse(Match match)
         {
-            // 3 means group 0 plus two groups. This is a fixed number instead of a NUM_FIELDS
-            // constant.
-            if (match.Groups.Count != 3)
+            if (match.Groups.Count != RegExPatterns.WRITE_FACTORY_INFO_NUM_FIELDS + 1)
                 throw new ALWellFormedException(GetType().Name, (int)ID);
 
             return Data;
