@@ -42,8 +42,7 @@ namespace AutoLinkProtocol
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(Frame.START);// Start
-            // GetHashCode of an int-backed enum yields its value, so COMM is written as 'C'.
-            sb.Append((char)FunCode.GetHashCode()); // Function Code
+            sb.Append((char)FunCode); // Function Code
             sb.Append(Frame.PAYLOAD_SEPARATOR);
             sb.Append(Payload); // Payload
             sb.Append(Frame.PAYLOAD_SEPARATOR);

@@ -243,7 +243,7 @@ namespace AutoLinkProtocol
             }
             else
             {
-                frame.FunCode = (Frame.FCode)Enum.ToObject(typeof(Frame.FCode), (UInt16)match.Groups[1].Value[0]);
+                frame.FunCode = (Frame.FCode)match.Groups[1].Value[0];
                 frame.Payload = match.Groups[2].Value;
                 frame.Fcs = Convert.ToByte(match.Groups[3].Value, 16);
             }
@@ -268,7 +268,7 @@ namespace AutoLinkProtocol
             {
                 return false;
             }
-            return true; ;
+            return true;
         }
 
         /// <summary>

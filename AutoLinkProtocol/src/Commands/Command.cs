@@ -63,10 +63,9 @@ namespace AutoLinkProtocol.Commands
             }
 
             int val = int.Parse(match.Groups[2].Value);
-            AppCode appResponseCode = (AppCode)val;
             this.ResponseCode = (AppCode)val;
 
-            if (appResponseCode != AppCode.OK)
+            if (this.ResponseCode != AppCode.OK)
             {
                 throw new ALResponseCodeException(string.Format("{0} Response Code: {1} ID: {2}", this.Description, ResponseCode, this.ID), (int)this.ID);
             }
