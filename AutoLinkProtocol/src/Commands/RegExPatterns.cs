@@ -64,9 +64,6 @@ namespace AutoLinkProtocol.Commands
         public static readonly int CLEAR_EVENTS_NUM_FIELDS = 2;
         public static readonly int DELETE_EVENTS_NUM_FIELDS = 2;
         public static readonly int STATUS_LED_NUM_FIELDS = 3;
-        /// <summary>
-        /// This does not equal the 36 groups in READ_COUNTERS.
-        /// </summary>
         public static readonly int READ_COUNTERS_NUM_FIELDS = 36;
         public static readonly int RESET_COUNTERS_NUM_FIELDS = 2;
        
