@@ -13,7 +13,7 @@ using Xunit;
 namespace ProtocolAccessLayer.Tests
 {
     /// <summary>
-    /// The jobs of Pal, called as a desktop tool calls them, against the device stand-in.
+    /// What Pal offers, called as a desktop tool calls it, against the device stand-in.
     /// </summary>
     public class PalTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace ProtocolAccessLayer.Tests
 {
     /// <summary>
-    /// Job 12, the firmware upgrade, in a temporary current folder; the flashing tool is not here,
+    /// The firmware upgrade, in a temporary current folder; the flashing tool is not here,
     /// so an upgrade that passes every check ends on FwBSLNotFoundException.
     /// </summary>
     public class UpgradeTests : IDisposable
