@@ -13,7 +13,7 @@ namespace AutoLinkProtocol.Commands
     /// </summary>
     public abstract class Command : Frame
     {
-        #region  Abstact Properties
+        #region  Abstract Properties
 
         public abstract int SupportedVersion { get; }
         public abstract Cmds ID { get; }
